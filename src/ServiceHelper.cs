@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Telerik.Reporting.Services.AspNetCore
+{
+    internal class ServiceHelper
+    {
+        public ServiceHelper()
+        {
+        }
+    }
+}

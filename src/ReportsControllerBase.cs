@@ -6,6 +6,7 @@ using System.Net;
 using System.Text;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.Primitives;
@@ -276,6 +277,7 @@ namespace Telerik.Reporting.Services.AspNetCore
             ResourceData resource = this.Engine.GetResource(clientID, instanceID, documentID, resourceID);
 
             byte[] data = resource.Bytes;
+            this.HttpContext.Features.Get<IHttpBodyControlFeature>().AllowSynchronousIO = true;
             this.Response.Body.Write(data, 0, data.Length);
         }
 

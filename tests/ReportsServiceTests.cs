@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -123,6 +124,19 @@ namespace ReportsService.Tests
             (status, body) = await this.Send(HttpMethod.Post, "clients/" + clientID + "/instances", new { report = "Sample.trdx" });
             Assert.Equal(HttpStatusCode.NotFound, status);
             Assert.Contains(clientID, (string)body["message"]);
+        }
+
+        [Fact]
+        public async Task ViewerFileIsServedWithItsTypeAndCaching()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "Resources", "styles")).FullName;
+            File.WriteAllText(Path.Combine(folder, "viewer.css"), "body {}");
+
+            var response = await this.client.GetAsync("api/reports/resources/styles/viewer.css");
+            Assert.Equal("text/css", response.Content.Headers.ContentType.MediaType);
+            Assert.Equal("max-age=86400", response.Headers.CacheControl.ToString());
+            Assert.Equal("body {}", await response.Content.ReadAsStringAsync());
+            Assert.Equal(HttpStatusCode.NotFound, (await this.client.GetAsync("api/reports/resources/styles/missing.css")).StatusCode);
         }
 
         [Theory]

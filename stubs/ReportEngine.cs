@@ -218,7 +218,7 @@ namespace Telerik.Reporting.Services.Engine
         public string CreateDocument(string clientID, string instanceID, string format, Dictionary<string, object> deviceInfo, bool useCache, string baseDocumentID, string actionID, IThreadContext threadContext)
         {
             var instance = (ReportInstance)this.Find(clientID, instanceID);
-            if (!ReportProcessor.Formats.ContainsKey(format ?? string.Empty))
+            if (!ReportProcessor.Formats.ContainsKey(format))
             {
                 throw new ArgumentException("Unknown format: " + format);
             }

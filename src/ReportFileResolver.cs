@@ -39,7 +39,10 @@ namespace Telerik.Reporting.Services.AspNetCore
         {
             if (!string.IsNullOrEmpty(repositoryDirectory))
             {
-                return Path.Combine(repositoryDirectory, path);
+                string folder = Path.TrimEndingDirectorySeparator(Path.GetFullPath(repositoryDirectory)) + Path.DirectorySeparatorChar;
+                string mappedPath = Path.Combine(repositoryDirectory, path);
+
+                return Path.GetFullPath(mappedPath).StartsWith(folder, System.StringComparison.Ordinal) ? mappedPath : null;
             }
 
             return path;

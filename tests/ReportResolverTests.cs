@@ -55,6 +55,14 @@ namespace ReportsService.Tests
         }
 
         [Fact]
+        public void ReportOutsideTheFolderIsNotResolved()
+        {
+            IReportResolver subfolderResolver = new ReportFileResolver(Directory.CreateDirectory(Path.Combine(this.folder, "sub")).FullName);
+            Assert.Throws<InvalidOperationException>(() => subfolderResolver.Resolve("../a.trdx"));
+            Assert.Throws<InvalidOperationException>(() => subfolderResolver.Resolve(Path.Combine(this.folder, "a.trdx")));
+        }
+
+        [Fact]
         public void SecondFallbackIsRefused()
         {
             var fileResolver = new ReportFileResolver(this.folder);

@@ -204,11 +204,11 @@ namespace Telerik.Reporting.Services.AspNetCore
                 return CreateResponse(HttpStatusCode.BadRequest, "Missing report name");
             }
 
-            var instaceID = this.Engine.CreateReportInstance(clientID, report, ServiceHelper.ConvertFromJson(reportSource.ParameterValues));
+            var instanceID = this.Engine.CreateReportInstance(clientID, report, ServiceHelper.ConvertFromJson(reportSource.ParameterValues));
 
             return CreateJsonResponse(HttpStatusCode.Created, new
             {
-                instanceID = instaceID
+                instanceID
             });
         }
 
@@ -357,11 +357,11 @@ namespace Telerik.Reporting.Services.AspNetCore
 
     internal static class DictionaryUtils
     {
-        public static void EnsureValue(this Dictionary<string, object> dicionary, string key, object value)
+        public static void EnsureValue(this Dictionary<string, object> dictionary, string key, object value)
         {
-            if (!dicionary.ContainsKey(key))
+            if (!dictionary.ContainsKey(key))
             {
-                dicionary[key] = value;
+                dictionary[key] = value;
             }
         }
     }

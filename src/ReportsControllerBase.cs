@@ -304,8 +304,7 @@ namespace Telerik.Reporting.Services.AspNetCore
 
             var fileStreamResult = new FileStreamResult(stream, mimeType);
 
-            StringValues strArray = new StringValues("max-age=" + 86400.ToString());
-            this.Response.Headers.Add("Cache-Control", strArray);
+            this.Response.Headers.Add("Cache-Control", new StringValues("max-age=" + 86400.ToString()));
 
             return fileStreamResult;
         }
